@@ -19,15 +19,15 @@ namespace Library
                     //see if there are any more keys to step in     
                     if (the_path.Length > 0)
                     {
-                        string[] str = the_path.Split('\\');
+                        string[] names = the_path.Split('\\');
                         int c, i;
 
                         //do each item, stepping in
-                        for (c=str.Length,i=0;i<c;i++)
+                        for (c=names.Length,i=0;i<c;i++)
                         {
-                            if (!key.StepIn(str[i]))
+                            if (!key.StepIn(names[i]))
                             {
-                                throw new Exception("Cannot step into \"" + str[i] + "\"");
+                                throw new Exception("Cannot step into \"" + names[i] + "\"");
                             }
                         }
                     }

@@ -211,17 +211,17 @@ namespace Library
                 //attempt to step into the key and see if there are errors
                 try
                 {
-                    RegistryKey local_my_key = local_parent_key.OpenSubKey(the_name, can_write);
+                    RegistryKey local_key = local_parent_key.OpenSubKey(the_name, can_write);
 
                     //is the key valid
-                    if (local_my_key == null)
+                    if (local_key == null)
                     {
                         //see if the key can be created
                         if (can_create)
                         {
                             try
                             {
-                                local_my_key = local_parent_key.CreateSubKey(the_name);
+                                local_key = local_parent_key.CreateSubKey(the_name);
                             }
                             catch(Exception e)
                             {
@@ -235,7 +235,7 @@ namespace Library
                     }
 
                     //insert the key into the list
-                    list_key.Add(local_my_key);
+                    list_key.Add(local_key);
 
                     //success
                     result = true;
