@@ -13,7 +13,7 @@ namespace Library.Tests
         //a name unique to the test run
         private readonly string my_name = "test" + Guid.NewGuid().ToString("N");
 
-        //J1: open a key along a path
+        //open a key along a path
         [Fact]
         public void StepInAndOutReportsStatePathAndKey()
         {
@@ -68,7 +68,7 @@ namespace Library.Tests
             local_key.Close();
         }
 
-        //J2: remove what was left empty
+        //remove what was left empty
         [Fact]
         public void DeleteRemovesEmptyKeysAndKeepsOneWithValue()
         {
@@ -116,7 +116,7 @@ namespace Library.Tests
         private readonly string my_gate = "gate" + Guid.NewGuid().ToString("N");
         private readonly string my_build = "build" + Guid.NewGuid().ToString("N");
 
-        //J3: open the product's keys
+        //open the product's keys
         [Fact]
         public void KeyBuildKeyRootAndKeyPathOpenTheProductKeys()
         {
@@ -148,7 +148,7 @@ namespace Library.Tests
         //a gate name unique to the test run
         private readonly string my_gate = "gate" + Guid.NewGuid().ToString("N");
 
-        //J4: clear a key's values
+        //clear a key's values
         [Fact]
         public void ValueClearRemovesEveryValue()
         {
@@ -162,7 +162,7 @@ namespace Library.Tests
             local_key.Close(true);
         }
 
-        //J5: copy values (Mono lets two keys on one path close cleanly only when one is read only)
+        //copy values (Mono lets two keys on one path close cleanly only when one is read only)
         [Fact]
         public void ValueCopyKeepsOrReplacesAndLocalNameGivesLastPart()
         {
